@@ -1,0 +1,90 @@
+using System;
+using PT.Scheduler;
+using PT.Transmissions;
+using Xunit;
+
+namespace TorviMex.Tests;
+
+/// <summary>
+/// The rules that the jobs rest on.
+/// </summary>
+public class RuleTests
+{
+    private readonly Scenario m_scenario = new Scenario();
+
+    [Fact]
+    public void EndedBlocks_AreDroppedAndTheOthersStillDelay()
+    {
+        m_scenario.AddJob(m_scenario.Machine, 2, 4, true);
+        m_scenario.AddJob(m_scenario.Machine, 8, 12, true);
+        InternalActivity free = m_scenario.AddJob(null, 0, 1, false);
+        m_scenario.Optimize();
+
+        Assert.True(m_scenario.IsSchedulable(m_scenario.Machine, free, 5, 6, out _));
+        Assert.False(m_scenario.IsSchedulable(m_scenario.Machine, free, 9, 10, out long retry));
+        Assert.Equal(Scenario.At(12).Ticks + 1, retry);
+        Assert.True(m_scenario.IsSchedulable(m_scenario.Machine, free, 3, 4, out _));
+    }
+
+    [Fact]
+    public void TheBlocksOwnActivity_KeepsItsPlaceOnEitherKindOfResource()
+    {
+        InternalActivity onMachine = m_scenario.AddJob(m_scenario.Machine, 8, 12, true);
+        InternalActivity onCrew = m_scenario.AddJob(m_scenario.Crew, 8, 12, true);
+        m_scenario.AddJob(m_scenario.Crew, 8, 12, true);
+        m_scenario.Optimize();
+        onMachine.Anchored = false;
+        onCrew.Anchored = false;
+
+        Assert.True(m_scenario.IsSchedulable(m_scenario.Machine, onMachine, 8, 12, out _));
+        Assert.True(m_scenario.IsSchedulable(m_scenario.Crew, onCrew, 8, 12, out _));
+    }
+
+    [Fact]
+    public void CrewBlocks_CountOnlyWithinOnlineTime()
+    {
+        m_scenario.AddJob(m_scenario.Crew, 8, 12, true);
+        m_scenario.AddJob(m_scenario.Crew, 8, 12, true);
+        InternalActivity free = m_scenario.AddJob(null, 0, 1, false);
+        m_scenario.Crew.ResourceCapacityIntervals.Clear();
+        m_scenario.Crew.ResourceCapacityIntervals.Add(new ResourceCapacityInterval { StartDateTime = Scenario.At(0), EndDateTime = Scenario.At(10), NbrOfPeople = 2, IntervalType = ResourceCapacityInterval.intervalTypes.Offline });
+        m_scenario.Crew.ResourceCapacityIntervals.Add(new ResourceCapacityInterval { StartDateTime = Scenario.At(10), EndDateTime = Scenario.At(11), NbrOfPeople = 3 });
+        m_scenario.Crew.ResourceCapacityIntervals.Add(new ResourceCapacityInterval { StartDateTime = Scenario.At(11), EndDateTime = Scenario.At(24), NbrOfPeople = 2 });
+        m_scenario.Optimize();
+
+        Assert.True(m_scenario.IsSchedulable(m_scenario.Crew, free, 9, 10, out _));
+        Assert.False(m_scenario.IsSchedulable(m_scenario.Crew, free, 10, 13, out long retry));
+        Assert.Equal(Scenario.At(12).Ticks + 1, retry);
+    }
+
+    [Fact]
+    public void AfterAnExpedite_AnOperationHeldBeforeGetsItsOwnHoldDateBack()
+    {
+        InternalActivity expedited = m_scenario.AddJob(null, 2, 4, false);
+        InternalActivity held = m_scenario.AddJob(null, 6, 8, false);
+        held.Operation.OnHold = true;
+        held.Operation.HoldUntil = Scenario.At(5);
+        ScenarioDetailExpediteMOsT expedite = new ScenarioDetailExpediteMOsT();
+        expedite.MOs.Add(new ScenarioDetailExpediteMOsT.MOKey { JobId = expedited.Operation.ManufacturingOrder.Job.Id });
+        m_scenario.Initialize(ScenarioDetail.SimulationType.PlanningBoard, expedite);
+        Assert.Equal(Scenario.At(6), held.Operation.HoldUntil);
+
+        m_scenario.PostSimulation();
+
+        Assert.True(held.Operation.OnHold);
+        Assert.Equal(Scenario.At(5), held.Operation.HoldUntil);
+        Assert.False(expedited.Operation.OnHold);
+    }
+
+    [Fact]
+    public void AfterASimulationItTookNoPartIn_HoldsAreLeftAlone()
+    {
+        InternalActivity held = m_scenario.AddJob(null, 6, 8, false);
+        held.Operation.OnHold = true;
+        m_scenario.Initialize(ScenarioDetail.SimulationType.Move, new ScenarioDetailOptimizeT());
+
+        m_scenario.PostSimulation();
+
+        Assert.True(held.Operation.OnHold);
+    }
+}
