@@ -90,6 +90,24 @@ public class NoAnchorDrift : SchedulabilityCustomization
         m_newOpIdsHash.Clear();
         m_originalHoldTimes.Clear();
 
+        //Track the operations of the scanned jobs, and the warehouse of each item they require.
+        foreach (BaseId jobId in jobIdsToScan)
+        {
+            foreach (BaseOperation op in a_sd.JobManager.GetById(jobId).GetOperations())
+            {
+                InternalOperation internalOp = op as InternalOperation;
+                if (internalOp != null)
+                {
+                    m_newOpIdsHash.Add(internalOp.Id);
+                    for (int i = 0; i < internalOp.MaterialRequirements.Count; i++)
+                    {
+                        MaterialRequirement req = internalOp.MaterialRequirements[i];
+                        m_itemIdHash[req.Item.Id] = req.Warehouse.Id;
+                    }
+                }
+            }
+        }
+
         //Grab active anchored operations in jobs and resource blocks. Wants to ensure that nonanchored operations are simulated first, so anchored operations will only
         //check themselves against nonanchored operation blocks.
         List<Resource> resList = a_sd.PlantManager.GetResourceList();
@@ -256,8 +274,8 @@ public class NoAnchorDrift : SchedulabilityCustomization
             return;
         }
 
-        // Only operations in m_newOpIdsHash are recorded; that set is only cleared in the shown
-        // code.
+        // Only operations of the scanned jobs, put in m_newOpIdsHash at initialization, are
+        // recorded.
         if (m_newOpIdsHash.Contains(a_operation.Id))
         {
             //This operation was scheduled during this simulation, remove the material gained/consumed from ATP to not double count when it occurs again next simulation.

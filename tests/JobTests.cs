@@ -1,4 +1,5 @@
 using PT.Scheduler;
+using PT.SchedulerDefinitions;
 using PT.Transmissions;
 using Xunit;
 
@@ -35,6 +36,42 @@ public class JobTests
         Assert.True(m_scenario.IsSchedulable(m_scenario.Crew, free, 12, 14, out _));
         Assert.False(m_scenario.IsSchedulable(m_scenario.Crew, free, 9, 13, out long retry));
         Assert.Equal(Scenario.At(12).Ticks + 1, retry);
+    }
+
+    [Fact]
+    public void Job3_MaterialCheck_RefusesAShortageWithinLeadTimeOnAFirstRun()
+    {
+        InternalActivity free = m_scenario.AddJob(null, 0, 1, false);
+        MaterialRequirement req = m_scenario.Require(free, 5);
+        m_scenario.Inventory.Adjustments.Add(new Adjustment { AdjDate = Scenario.At(20), ChangeQty = -8 });
+        m_scenario.Optimize();
+
+        Assert.False(m_scenario.IsSchedulable(m_scenario.Machine, free, 10, 12, out long retry));
+        Assert.Equal(Scenario.At(20).Ticks + 1, retry);
+
+        req.ConstraintType = MaterialRequirementDefs.constraintTypes.None;
+        Assert.True(m_scenario.IsSchedulable(m_scenario.Machine, free, 10, 12, out _));
+
+        req.ConstraintType = MaterialRequirementDefs.constraintTypes.ConstrainedByAvailableDate;
+        m_scenario.Sd.PlanningHorizonEnd = Scenario.At(10);
+        Assert.True(m_scenario.IsSchedulable(m_scenario.Machine, free, 10, 12, out _));
+    }
+
+    [Fact]
+    public void Job4_ABookedOperation_IsSeenByALaterMaterialCheck()
+    {
+        InternalActivity free = m_scenario.AddJob(null, 0, 1, false);
+        m_scenario.Require(free, 5);
+        InternalActivity consumer = m_scenario.AddJob(null, 15, 16, false);
+        m_scenario.Require(consumer, 8);
+        m_scenario.Optimize();
+        m_scenario.OperationScheduled.SimulationInitialization(m_scenario.Sd, m_scenario.NoAnchorDrift);
+        Assert.True(m_scenario.IsSchedulable(m_scenario.Machine, free, 10, 12, out _));
+
+        m_scenario.Scheduled(consumer);
+
+        Assert.False(m_scenario.IsSchedulable(m_scenario.Machine, free, 10, 12, out long retry));
+        Assert.Equal(Scenario.At(15).Ticks + 1, retry);
     }
 
     [Fact]

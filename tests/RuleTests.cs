@@ -87,4 +87,46 @@ public class RuleTests
 
         Assert.True(held.Operation.OnHold);
     }
+
+    [Fact]
+    public void BookedOutput_CoversALaterConsumption()
+    {
+        InternalActivity free = m_scenario.AddJob(null, 0, 1, false);
+        m_scenario.Require(free, 1);
+        InternalActivity producer = m_scenario.AddJob(null, 14, 16, false);
+        producer.Operation.Products.Add(new Product { Warehouse = m_scenario.Warehouse, Inventory = m_scenario.Inventory, TotalOutputQty = 8 });
+        m_scenario.Inventory.Adjustments.Add(new Adjustment { AdjDate = Scenario.At(18), ChangeQty = -12 });
+        m_scenario.Optimize();
+        m_scenario.OperationScheduled.SimulationInitialization(m_scenario.Sd, m_scenario.NoAnchorDrift);
+        Assert.False(m_scenario.IsSchedulable(m_scenario.Machine, free, 10, 12, out _));
+
+        m_scenario.Scheduled(producer);
+
+        Assert.True(m_scenario.IsSchedulable(m_scenario.Machine, free, 10, 12, out _));
+    }
+
+    [Fact]
+    public void TheActivitysOwnAdjustmentAndOneNettedAtTheSameTime_CauseNoShortage()
+    {
+        InternalActivity free = m_scenario.AddJob(null, 0, 1, false);
+        m_scenario.Require(free, 5);
+        m_scenario.Inventory.Adjustments.Add(new Adjustment { AdjDate = Scenario.At(20), ChangeQty = -8, Reason = free });
+        m_scenario.Inventory.Adjustments.Add(new Adjustment { AdjDate = Scenario.At(5), ChangeQty = -12 });
+        m_scenario.Inventory.Adjustments.Add(new Adjustment { AdjDate = Scenario.At(5), ChangeQty = 12 });
+        m_scenario.Optimize();
+
+        Assert.True(m_scenario.IsSchedulable(m_scenario.Machine, free, 10, 12, out _));
+    }
+
+    [Fact]
+    public void AdjustmentsBeyondTheLeadTime_AreNotChecked()
+    {
+        InternalActivity free = m_scenario.AddJob(null, 0, 1, false);
+        m_scenario.Require(free, 5);
+        m_scenario.Inventory.Adjustments.Add(new Adjustment { AdjDate = Scenario.At(58), ChangeQty = -8 });
+        m_scenario.Optimize();
+
+        Assert.True(m_scenario.IsSchedulable(m_scenario.Machine, free, 10, 12, out _));
+        Assert.False(m_scenario.IsSchedulable(m_scenario.Machine, free, 11, 12, out _));
+    }
 }

@@ -4,6 +4,7 @@ using PT.Scheduler.Simulation.Customizations;
 using PT.SchedulerDefinitions;
 using PT.Transmissions;
 using TorviMex.TorviMex.NoAnchorDrift;
+using OperationScheduled = TorviMex.TorviMex.NoAnchorDrift.OperationScheduled;
 
 namespace TorviMex.Tests;
 
@@ -23,6 +24,7 @@ internal class Scenario
     public readonly Item Material;
     public readonly Inventory Inventory;
     public readonly NoAnchorDrift NoAnchorDrift = new NoAnchorDrift();
+    public readonly OperationScheduled OperationScheduled = new OperationScheduled();
 
     public Scenario()
     {
@@ -83,6 +85,15 @@ internal class Scenario
     public void Optimize()
     {
         Initialize(ScenarioDetail.SimulationType.Optimize, new ScenarioDetailOptimizeT());
+    }
+
+    /// <summary>
+    /// Hands a_act's operation over as scheduled, as the host does.
+    /// </summary>
+    public void Scheduled(InternalActivity a_act)
+    {
+        ChangeableOperationValues values = new ChangeableOperationValues();
+        OperationScheduled.ScheduledExternalCall(a_act.Operation, ref values, Sd, a_act.Operation.ScheduledStartDate.Ticks);
     }
 
     public void PostSimulation()
