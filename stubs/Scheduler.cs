@@ -93,9 +93,9 @@ public class ReadOnlyAdjutmentArray
 {
     private readonly Adjustment[] m_adjustments;
 
-    public ReadOnlyAdjutmentArray(IEnumerable<Adjustment> a_adjustments)
+    public ReadOnlyAdjutmentArray(List<Adjustment> a_adjustments)
     {
-        m_adjustments = new List<Adjustment>(a_adjustments).ToArray();
+        m_adjustments = a_adjustments.ToArray();
     }
 
     public int Count => m_adjustments.Length;

@@ -79,9 +79,7 @@ public class JobTests
     {
         InternalActivity expedited = m_scenario.AddJob(null, 2, 4, false);
         InternalActivity other = m_scenario.AddJob(null, 6, 8, false);
-        ScenarioDetailExpediteMOsT expedite = new ScenarioDetailExpediteMOsT();
-        expedite.MOs.Add(new ScenarioDetailExpediteMOsT.MOKey { JobId = expedited.Operation.ManufacturingOrder.Job.Id });
-        m_scenario.Initialize(ScenarioDetail.SimulationType.PlanningBoard, expedite);
+        m_scenario.Expedite(expedited.Operation.ManufacturingOrder.Job.Id);
 
         Assert.True(expedited.Operation.OnHold);
         Assert.Equal(Scenario.At(2), expedited.Operation.HoldUntil);
@@ -94,9 +92,7 @@ public class JobTests
     {
         InternalActivity expedited = m_scenario.AddJob(null, 2, 4, false);
         m_scenario.Require(expedited, 5);
-        ScenarioDetailExpediteMOsT expedite = new ScenarioDetailExpediteMOsT();
-        expedite.MOs.Add(new ScenarioDetailExpediteMOsT.MOKey { JobId = expedited.Operation.ManufacturingOrder.Job.Id });
-        m_scenario.Initialize(ScenarioDetail.SimulationType.PlanningBoard, expedite);
+        m_scenario.Expedite(expedited.Operation.ManufacturingOrder.Job.Id);
         Assert.True(m_scenario.IsSchedulable(m_scenario.Machine, expedited, 10, 12, out _));
 
         // The simulation used 8 of the 10 on hand at hour 20; after the stage the check sees it.
@@ -117,9 +113,7 @@ public class JobTests
         m_scenario.Initialize(ScenarioDetail.SimulationType.Move, new ScenarioDetailOptimizeT());
         Assert.True(m_scenario.IsSchedulable(m_scenario.Machine, free, 10, 14, out _));
 
-        ScenarioDetailExpediteMOsT expediteOfNoJob = new ScenarioDetailExpediteMOsT();
-        expediteOfNoJob.MOs.Add(new ScenarioDetailExpediteMOsT.MOKey { JobId = new BaseId(999) });
-        m_scenario.Initialize(ScenarioDetail.SimulationType.PlanningBoard, expediteOfNoJob);
+        m_scenario.Expedite(new BaseId(999));
         Assert.True(m_scenario.IsSchedulable(m_scenario.Machine, free, 10, 14, out _));
         Assert.False(free.Operation.OnHold);
     }

@@ -1,4 +1,3 @@
-using System;
 using PT.Scheduler;
 using PT.Transmissions;
 using Xunit;
@@ -64,9 +63,7 @@ public class RuleTests
         InternalActivity held = m_scenario.AddJob(null, 6, 8, false);
         held.Operation.OnHold = true;
         held.Operation.HoldUntil = Scenario.At(5);
-        ScenarioDetailExpediteMOsT expedite = new ScenarioDetailExpediteMOsT();
-        expedite.MOs.Add(new ScenarioDetailExpediteMOsT.MOKey { JobId = expedited.Operation.ManufacturingOrder.Job.Id });
-        m_scenario.Initialize(ScenarioDetail.SimulationType.PlanningBoard, expedite);
+        m_scenario.Expedite(expedited.Operation.ManufacturingOrder.Job.Id);
         Assert.Equal(Scenario.At(6), held.Operation.HoldUntil);
 
         m_scenario.PostSimulation();

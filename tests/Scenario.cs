@@ -82,6 +82,16 @@ internal class Scenario
         NoAnchorDrift.SimulationInitializationExternalCall(Sd, new SchedulabilitySimulationInitializationHelper(), a_simType, a_transmission);
     }
 
+    /// <summary>
+    /// An expedite of the MO of the job with a_jobId.
+    /// </summary>
+    public void Expedite(BaseId a_jobId)
+    {
+        ScenarioDetailExpediteMOsT expedite = new ScenarioDetailExpediteMOsT();
+        expedite.MOs.Add(new ScenarioDetailExpediteMOsT.MOKey { JobId = a_jobId });
+        Initialize(ScenarioDetail.SimulationType.PlanningBoard, expedite);
+    }
+
     public void Optimize()
     {
         Initialize(ScenarioDetail.SimulationType.Optimize, new ScenarioDetailOptimizeT());
