@@ -102,8 +102,8 @@ internal class ATPManager
                         continue;
                     }
 
-                    //Check to see if this adjustment is during/after this operation.
-                    if (adjustment.Time.Ticks >= a_requiredTime)
+                    //Check to see if this adjustment is during/after this operation. The requirement is subtracted once, at the first such adjustment.
+                    if (adjustment.Time.Ticks >= a_requiredTime && a_requiredQty != 0)
                     {
                         //Most inventory events will be (-) due to issues when this is called. Add other operation required quantity to see if this operation can be satisfied at this time.
                         trackingQty -= a_requiredQty;
@@ -113,14 +113,13 @@ internal class ATPManager
                         if (trackingQty < 0)
                         {
                             //Starting in the next simulation, return the ticks of the event that put you into the negatives.
-                            if (i < (atpInfo.Adjustments.Count - 1) && atpInfo.Adjustments[i+1].Time == adjustment.Time)
+                            //Unless more adjustments share this time: then wait until all of them are processed, and the check below decides.
+                            if (i == (atpInfo.Adjustments.Count - 1) || atpInfo.Adjustments[i+1].Time != adjustment.Time)
                             {
-                                //Wait until all adjustments at this same time are processed
-                                continue;
+                                // Worked example: on hand 10, required 15 at tick 200, an adjustment
+                                // at tick 200 drops the tracked quantity to -5, so the result is 201.
+                                return TryAfterAdjustmentTicks(adjustment);
                             }
-                            // Worked example: on hand 10, required 15 at tick 200, an adjustment
-                            // at tick 200 drops the tracked quantity to -5, so the result is 201.
-                            return TryAfterAdjustmentTicks(adjustment);
                         }
                         
                         //Set this to 0 so that future adjustments will not double count this material requirement.

@@ -116,6 +116,18 @@ public class RuleTests
     }
 
     [Fact]
+    public void ARequirementShortAtAGroupOfAdjustments_IsJudgedOnceTheGroupIsNetted()
+    {
+        InternalActivity free = m_scenario.AddJob(null, 0, 1, false);
+        m_scenario.Require(free, 12);
+        m_scenario.Inventory.Adjustments.Add(new Adjustment { AdjDate = Scenario.At(20), ChangeQty = -1 });
+        m_scenario.Inventory.Adjustments.Add(new Adjustment { AdjDate = Scenario.At(20), ChangeQty = 5 });
+        m_scenario.Optimize();
+
+        Assert.True(m_scenario.IsSchedulable(m_scenario.Machine, free, 20, 21, out _));
+    }
+
+    [Fact]
     public void AdjustmentsBeyondTheLeadTime_AreNotChecked()
     {
         InternalActivity free = m_scenario.AddJob(null, 0, 1, false);
