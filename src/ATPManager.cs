@@ -151,7 +151,7 @@ internal class ATPManager
         {
             //No warehouse/item found and ATP was not set. Return original value
         }
-        return 0l;
+        return 0L;
     }
 
     /// <summary>
@@ -160,7 +160,7 @@ internal class ATPManager
     /// </summary>
     private long TryAfterAdjustmentTicks(Adjustment a_adj)
     {
-        return a_adj.Time.Ticks + 1l;
+        return a_adj.Time.Ticks + 1L;
     }
 
     /// <summary>
