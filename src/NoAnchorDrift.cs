@@ -222,7 +222,7 @@ public class NoAnchorDrift : SchedulabilityCustomization
 
 
         //Check for blocks first, ensure no starvation
-        BlockInfo newBlock = new BlockInfo(a_res.Id, a_activity as InternalActivity);
+        BlockInfo newBlock = new BlockInfo(a_res.Id, act);
         // The anchored-block check runs before the horizon test, so anchored blocks are honored
         // even beyond the planning horizon.
         o_postEventTime = m_blockManager.GetScheduleDelay(newBlock, a_sd, a_schedulableInfo);
