@@ -133,7 +133,6 @@ namespace TorviMex.TorviMex.NoAnchorDrift
                 }
                 if ((a_scheduledEnd > block.StartTime.Ticks && a_scheduledEnd <= block.EndTime.Ticks) 
                     || (a_scheduledStart >= block.StartTime.Ticks && a_scheduledStart < block.EndTime.Ticks)
-                    || (a_scheduledStart <= block.StartTime.Ticks && a_scheduledEnd >= block.EndTime.Ticks)
                     || (a_scheduledStart <= block.StartTime.Ticks && a_scheduledEnd >= block.EndTime.Ticks))
                 {
                     if (block.ActId == a_blockToSchedule.ActId) // If activities is double booked we want it to keep it original position
