@@ -185,8 +185,7 @@ public class NoAnchorDrift : SchedulabilityCustomization
                 //Only add ATP info if the inventory item is used by any job the user wants to track for CTP (anchored = false)
                 if (m_itemIdHash.ContainsKey(itmInv.Inventory.Item.Id))
                 {
-                    var atp = new ATPInfo(itmInv.Inventory);
-                    m_atpManager.AddATPInfo(atp);
+                    m_atpManager.AddATPInfo(new ATPInfo(itmInv.Inventory));
                 }
             }
         }
@@ -340,8 +339,7 @@ public class NoAnchorDrift : SchedulabilityCustomization
     /// </summary>
     internal void PostSimulationInventoryStorage(Inventory a_inv)
     {
-        var newATP = new ATPInfo(a_inv);
-        m_atpManager.AddATPInfo(newATP);
+        m_atpManager.AddATPInfo(new ATPInfo(a_inv));
     }
 
     internal bool IsCTPSimulation()
